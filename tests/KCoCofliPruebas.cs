@@ -100,7 +100,7 @@ namespace Pruebas
         }
 
         [Fact]
-        public void Generic_devuelve_lo_que_recibe_y_mende_DBNull()
+        public void Generic_devuelve_lo_que_recibe_y_repara_DBNull()
         {
             var cliente = Conectar();
             object datosOut;
