@@ -73,15 +73,10 @@ namespace KCoCofliBD
                 }
                 return objRetorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 CrearInstancia();
-                objRetorno = appInst.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objRetorno == null)
-                {
-                    return DBNull.Value;
-                }
-                return objRetorno;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -504,14 +499,10 @@ namespace KCoCofliBD
                 pDataOUT = arrRespOUT;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 CrearInstancia();
-                object[] arrProg = (object[])(pDataIN);
-                object[] arrRespOUT;
-                int res = appInst.EjecutarSQL(arrProg, out arrRespOUT, out pStError);
-                pDataOUT = arrRespOUT;
-                return res;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (System.Exception e)
             {

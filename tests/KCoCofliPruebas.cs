@@ -166,7 +166,11 @@ namespace Pruebas
             object parametros = DBNull.Value;
             Assert.Equal("", cliente.AS_GetRecords("RMT", 0, out recsOut, 0, null, ref parametros, ref ownerData));
             servidor.Reiniciar("secreto");
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Sql(cliente, "SELECT 1")).Message);
             Assert.Equal(new object[] { "1" }, Sql(cliente, "SELECT 1"));
+            servidor.Reiniciar("secreto");
+            int errores;
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("RMT", "admin|x", 0, out errores, ref ownerData)).Message);
             servidor.Reiniciar("otra");
             try
             {
