@@ -15,18 +15,18 @@ namespace KCoCofliBD
 
         private void CrearInstancia()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            appInst = new KactusDiscovery.ServiceWrapper<KCoCofliBD.ServiceReference.IKCoCofliWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_servicio = servicio;
+            appInst = new KactusDiscovery.ServiceWrapper<KCoCofliBD.ServiceReference.IKCoCofliWCF>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -275,8 +275,8 @@ namespace KCoCofliBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {

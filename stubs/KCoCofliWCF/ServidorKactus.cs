@@ -20,7 +20,7 @@ namespace KCoCofliWCF
         string usuarioSesion;
         string empresa = "";
 
-        public static ServiceHost Iniciar(string valueA, string valueB, string pUsuario, string pClave)
+        public static ServiceHost Iniciar(string pServidor, string pServicio, string pUsuario, string pClave)
         {
             usuario = pUsuario;
             clave = pClave;
@@ -32,7 +32,7 @@ namespace KCoCofliWCF
                 Filas("CREATE TABLE RMT (USUARIO, DATOS)");
             }
             var host = new ServiceHost(typeof(ServidorKactus));
-            host.AddServiceEndpoint(typeof(IKCoCofliWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
+            host.AddServiceEndpoint(typeof(IKCoCofliWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + pServidor + "/" + pServicio);
             host.Open();
             return host;
         }
