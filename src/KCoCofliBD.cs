@@ -430,8 +430,7 @@ namespace KCoCofliBD
             try
             {
                 object[] arrProg = (object[])(pDataIN);
-                int res = appInst.GenerarRMT(arrProg);
-                return res;
+                return appInst.GenerarRMT(arrProg);
             }
             catch (System.ServiceModel.FaultException fault_simple)
             {
